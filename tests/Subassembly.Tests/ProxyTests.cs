@@ -72,6 +72,15 @@ namespace Subassembly.Tests
         }
 
         [Fact]
+        public void ExistingProxyIsLoadedWhenTemplateIsMissing()
+        {
+            Run("Draw");
+            File.Delete(Template);
+
+            Assert.Equal("Draw" + Filled, Run("Draw"));
+        }
+
+        [Fact]
         public void TemplateThatDoesNotCompileEndsTheRun()
         {
             File.WriteAllText(Template, "not C#");

@@ -41,8 +41,6 @@ namespace Subassembly
                     if (dllTime < subassemblyTempalteTime)
                         needRecreate = true;
                 }
-                else
-                    return;
             }
 
             if (needRecreate == true)
