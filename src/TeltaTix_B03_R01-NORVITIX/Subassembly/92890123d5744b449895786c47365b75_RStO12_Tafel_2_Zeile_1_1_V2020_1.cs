@@ -51,11 +51,11 @@ namespace Subassembly
 subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
 
                 string outputDLLPath = subassemblyDLL;
-                string presetationCoreDLL = @"System.Windows.Forms.dll";
+                string windowsFormsDLL = @"System.Windows.Forms.dll";
                 string microsoftCSharp = @"Microsoft.CSharp.dll";
                 string systemDLL = @"System.dll";
 
-                string[] refs = new string[] { presetationCoreDLL ,microsoftCSharp ,systemDLL};
+                string[] refs = new string[] { windowsFormsDLL ,microsoftCSharp ,systemDLL};
 
                 if (File.Exists(outputDLLPath))
                     File.Delete(outputDLLPath);
