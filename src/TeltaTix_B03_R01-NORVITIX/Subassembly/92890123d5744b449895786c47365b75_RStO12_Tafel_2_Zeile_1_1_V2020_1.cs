@@ -110,7 +110,7 @@ subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
         /// </summary> 
         public void Draw()
         {        
-           object reval = _DrawMethod.Invoke(_subassemblyProxy, null);
+           _DrawMethod.Invoke(_subassemblyProxy, null);
         }        
         
         /// <summary>
@@ -118,7 +118,7 @@ subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
         /// </summary> 
         public void GetLogicalNames()
         {        
-           object reval = _GetLogicalNamesMethod.Invoke(_subassemblyProxy, null);
+           _GetLogicalNamesMethod.Invoke(_subassemblyProxy, null);
         }
         
         /// <summary>
@@ -126,7 +126,7 @@ subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
         /// </summary> 
         public void GetOutputParameters()
         {        
-           object reval = _GetOutputParametersMethod.Invoke(_subassemblyProxy, null);
+           _GetOutputParametersMethod.Invoke(_subassemblyProxy, null);
         }
         
         /// <summary>
@@ -134,7 +134,7 @@ subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
         /// </summary> 
         public void GetInputParameters()
         {        
-           object reval = _GetInputParametersMethod.Invoke(_subassemblyProxy, null);
+           _GetInputParametersMethod.Invoke(_subassemblyProxy, null);
         }
               
     }
