@@ -48,7 +48,7 @@ namespace Subassembly
                 string subassemblyCodes = File.ReadAllText(cSharpTemplate);
                 subassemblyCodes = subassemblyCodes.Replace("%SubassemblyClassName_Proxy%", "RStO12_Tafel_2_Zeile_1_1_V2020_1");
                 subassemblyCodes = subassemblyCodes.Replace("%XamlFileName_Proxy%", "92890123d5744b449895786c47365b75");
-subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
+                subassemblyCodes = subassemblyCodes.Replace("%Version_Proxy%", "13.0.1361.0");
 
                 string outputDLLPath = subassemblyDLL;
                 string windowsFormsDLL = @"System.Windows.Forms.dll";
